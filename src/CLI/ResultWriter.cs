@@ -1,0 +1,30 @@
+using System;
+using AX.Simatic.Monitor.Output.Models;
+using AX.Simatic.Monitor.Results.Monitor;
+using AX.Simatic.OMS.Commons;
+using AX.Simatic.OMS.Utils.SessionHandling;
+
+namespace AX.Simatic.Monitor.CLI
+{
+    internal class ResultWriter : IResultWriter<IInterpretedMonitorResult>
+    {
+        private readonly PlcIdentificationData _plcIdentification;
+        private readonly Func<PlcState> _getPlcState;
+        private readonly Action<MonitorOutputInfo> Write;
+
+        public ResultWriter(PlcIdentificationData plcIdentification, Func<PlcState> getPlcState,
+            Action<MonitorOutputInfo> write)
+        {
+            _plcIdentification = plcIdentification;
+            _getPlcState = getPlcState;
+            Write = write;
+        }
+
+        public void WriteToOutput(IInterpretedMonitorResult results)
+        {
+            var output = new MonitorOutputInfo(results.GetDTO(),
+                new PLCInfo(_getPlcState().ToString(), _plcIdentification.Mlfb, _plcIdentification.Name));
+            Write(output);
+        }
+    }
+}
