@@ -36,6 +36,14 @@ namespace AX.Simatic.Monitor.CLI
         {
             AX.Verifier.AxVerifier.RunChecksOnStartup();
 
+            return Run(args);
+        }
+
+        /// <summary>
+        /// Runs mon, behind the start-up checks of <see cref="Main"/>.
+        /// </summary>
+        internal static int Run(string[] args)
+        {
             var app = new CommandLineApplication(PhysicalConsole.Singleton)
             {
                 Name = Name,

@@ -1,0 +1,7 @@
+namespace AX.Simatic.Monitor.CLI
+{
+    internal interface IResultWriter<T>
+    {
+        void WriteToOutput(T results);
+    }
+}

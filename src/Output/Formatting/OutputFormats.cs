@@ -1,0 +1,8 @@
+namespace AX.Simatic.Monitor.Output.Formatting
+{
+    internal enum OutputFormats
+    {
+        Json,
+        Table
+    }
+}
