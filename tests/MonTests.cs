@@ -3,9 +3,11 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using AX.Simatic.Monitor.Output;
 using AX.Simatic.Monitor.Results.Monitor;
+using AX.Verifier;
 using AX.Verifier.Linux;
 using Xunit;
 
@@ -159,6 +161,21 @@ namespace AX.Simatic.Monitor.Tests
             Assert.EndsWith(".dll is not signed with the correct certificate.", message);
             Assert.Equal(-1000 & 0xFF, mon.ExitCode);
             Assert.Empty(output);
+
+            // A signed file passes with its signer's key, until a copy of it is changed after signing
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            var signedFile = Path.Combine(folder, "xunit.abstractions.dll");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "xunit.abstractions.dll"), signedFile);
+            var signedAssembly = Assembly.LoadFile(signedFile);
+            var signerKey = Convert.ToHexString(LinuxVerifier.ReadEmbeddedCertificates(signedFile).First().GetPublicKey());
+            Assert.Equal((true, null),
+                SignatureCheck.CheckFiles(signedAssembly, signerKey, LinuxVerifier.ReadEmbeddedCertificates));
+
+            var changedFile = File.ReadAllBytes(signedFile);
+            changedFile[1000] ^= 1;
+            File.WriteAllBytes(Path.Combine(folder, "changed.dll"), changedFile);
+            Assert.Equal((false, $"{Path.Combine(folder, "changed.dll")} is not signed with the correct certificate."),
+                SignatureCheck.CheckFiles(signedAssembly, signerKey, LinuxVerifier.ReadEmbeddedCertificates));
         }
 
         [Fact]

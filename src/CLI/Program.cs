@@ -101,11 +101,11 @@ namespace AX.Simatic.Monitor.CLI
                 ConsoleOutput.Formatter = formatter;
 
                 Action<MonitorOutputInfo> writeOutput;
+                using var consoleOverride = new ConsoleOverrideSection();
 
                 // cannot use live output (overwriting in current line) when monitoring continuously and output no console (redirected) at same time
                 if (outputFormat == OutputFormats.Table && monitorContinuously && !Console.IsOutputRedirected)
                 {
-                    using var consoleOverride = new ConsoleOverrideSection();
                     writeOutput = x => consoleOverride.WriteLine(formatter.CreateMessage(x));
                 }
                 else

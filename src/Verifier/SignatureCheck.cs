@@ -13,7 +13,7 @@ namespace AX.Verifier
         /// Checks that a certificate of each file's signature carries the public key.
         /// </summary>
         /// <param name="publicKey">The hex of the certificate's public key, as in <see cref="VerifierConfiguration"/>.</param>
-        /// <param name="readCertificates">Reads the certificates of a file's signature.</param>
+        /// <param name="readCertificates">Reads the signer's certificate of a file's signature, once the signature is checked.</param>
         public static (bool, string) CheckFiles(Assembly assembly, string publicKey,
             Func<string, IEnumerable<X509Certificate>> readCertificates)
         {
