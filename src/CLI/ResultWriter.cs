@@ -10,21 +10,21 @@ namespace AX.Simatic.Monitor.CLI
     {
         private readonly PlcIdentificationData _plcIdentification;
         private readonly Func<PlcState> _getPlcState;
-        private readonly Action<MonitorOutputInfo> Write;
+        private readonly Action<MonitorOutputInfo> _write;
 
         public ResultWriter(PlcIdentificationData plcIdentification, Func<PlcState> getPlcState,
             Action<MonitorOutputInfo> write)
         {
             _plcIdentification = plcIdentification;
             _getPlcState = getPlcState;
-            Write = write;
+            _write = write;
         }
 
         public void WriteToOutput(IInterpretedMonitorResult results)
         {
             var output = new MonitorOutputInfo(results.GetDTO(),
                 new PLCInfo(_getPlcState().ToString(), _plcIdentification.Mlfb, _plcIdentification.Name));
-            Write(output);
+            _write(output);
         }
     }
 }
