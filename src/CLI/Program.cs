@@ -173,8 +173,7 @@ namespace AX.Simatic.Monitor.CLI
             }
             catch (CommandParsingException e)
             {
-                var message = e.Message;
-                app.Error.WriteLine(message);
+                app.Error.WriteLine(e.Message);
 
                 return 1;
             }
@@ -205,7 +204,7 @@ namespace AX.Simatic.Monitor.CLI
         }
 
         /// <summary>
-        /// Handles the the PLC connection lost by showing and error message and closing the console.
+        /// Handles the lost PLC connection by showing an error message and closing the console.
         /// </summary>
         /// <param name="omsSession">The current OMS session used.</param>
         /// <param name="monitorCommandLineLogic">The monitor command line logic which is using the session.</param>

@@ -104,8 +104,8 @@ namespace AX.Simatic.Monitor.CLI.UserInputs
             // Remove all comments, whitespaces and empty strings
             foreach (var line in lines)
             {
-                string readLine;
-                if ((readLine = line) != null && readLine != string.Empty)
+                var readLine = line;
+                if (!string.IsNullOrEmpty(readLine))
                 {
                     // Remove comment
                     int index = readLine.IndexOf('#');
